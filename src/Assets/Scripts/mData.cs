@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+[System.Serializable]
+public class mData {
+    public string movieName;
+    public string url;
+    public float volume;
+    public double duration;
+
+}
