@@ -54,7 +54,7 @@ public static class Program
     }
 
     // Returns the seconds to wait before the next line.
-    static double Command(string line)
+    public static double Command(string line)
     {
         if (FileBrowser.IsOpen)
         {
@@ -99,7 +99,7 @@ public static class Program
     }
 
     // A path names an active root, then each child by its name or its index.
-    static GameObject Find(string path)
+    public static GameObject Find(string path)
     {
         string[] parts = path.Split('/');
         Transform found = GameObject.Find(parts[0]).transform;
