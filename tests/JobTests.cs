@@ -74,23 +74,26 @@ public class JobTests
     public void J4_SaveSchedulesTheSelectedMovieOrSeriesAndMovesTheFieldsToItsEnd()
     {
         using var station = new Station();
-        Station.Library(new[] { "Cats", "Dogs" }, "Pets\r0\r0");
+        Station.Library(new[] { "Cats", "Dogs" });
         station.Start();
         DateTime start = DateTime.Now.AddHours(2);
-        station.Do("click LPanel/AddShowing/Content/1", "type LPanel/AddShowing/Year " + start.Year,
+        station.Do("click LPanel/AddShowing/Content/0", "type LPanel/AddShowing/Year " + start.Year,
             "type LPanel/AddShowing/Month " + start.Month, "type LPanel/AddShowing/Day " + start.Day,
             "type LPanel/AddShowing/Hour " + start.Hour, "type LPanel/AddShowing/Minute " + start.Minute,
             "click LPanel/AddShowing/Save");
 
+        Assert.Equal("0", station.scene.addShowing.indexField.text);
         DateTime saved = new DateTime(start.Year, start.Month, start.Day, start.Hour, start.Minute, 0);
-        Assert.Equal("\r" + saved.ToBinary() + ",\r", Station.Data("Schedule.txt"));
-        Assert.Equal(saved.AddSeconds(4).Minute.ToString(), station.scene.addShowing.minuteField.text);
-        Assert.Equal("4", station.scene.addShowing.secondField.text);
+        Assert.Equal(saved.ToBinary() + ",\r\r", Station.Data("Schedule.txt"));
+        Assert.Equal(saved.AddSeconds(3).Minute.ToString(), station.scene.addShowing.minuteField.text);
+        Assert.Equal("3", station.scene.addShowing.secondField.text);
 
-        station.Do("click LPanel/AddShowing/Content/0", "type LPanel/AddShowing/Year 2000", "click LPanel/AddShowing/Save");
+        station.Do("type LPanel/SeriesInventory/Name Pets", "click LPanel/SeriesInventory/Create", "wait 0.3",
+            "click LPanel/AddShowing/Content/2", "click LPanel/SeriesInventory/Add",
+            "click LPanel/AddShowing/Content/0", "type LPanel/AddShowing/Year 2000", "click LPanel/AddShowing/Save");
         Assert.True(station.scene.tvPlayer.isStarted);
-        Assert.Equal("Cats.mp4", Path.GetFileName(station.scene.tvPlayer.videoPlayer.url));
-        Assert.Equal(new[] { "Dogs" }, Station.Rows(station.scene.tvSchedule.content).Select(r => r.Split(" | ")[0]));
+        Assert.Equal("Dogs.mp4", Path.GetFileName(station.scene.tvPlayer.videoPlayer.url));
+        Assert.Equal(new[] { "Cats" }, Station.Rows(station.scene.tvSchedule.content).Select(r => r.Split(" | ")[0]));
     }
 
     [Fact]
@@ -142,18 +145,20 @@ public class JobTests
         Station.Library(new[] { "Cats", "Dogs", "Pilot", "Finale" }, "Pets\r0\r2,3");
         station.Start(false);
         TVPlayer player = station.scene.tvPlayer;
-        player.SeriesSchedule(0, DateTime.Now.ToBinary());
-        station.Run(1.5f);
-
-        Assert.True(player.videoPlayer.isPlaying);
-        Assert.Equal("Pilot.mp4", Path.GetFileName(player.videoPlayer.url));
-        Assert.False(station.scene.menuCanvas.gameObject.activeSelf);
-        Assert.StartsWith("Pets\r1\r", Station.Data("s-0000.txt"));
-
         player.Schedule(1, DateTime.Now.ToBinary());
         station.Run(0.2f);
+        Assert.True(player.videoPlayer.isPlaying);
         Assert.Equal("Dogs.mp4", Path.GetFileName(player.videoPlayer.url));
-        station.Run(4.5f);
+        Assert.False(station.scene.menuCanvas.gameObject.activeSelf);
+
+        player.movies[2].volume = 0.6f;
+        player.SeriesSchedule(0, DateTime.Now.ToBinary());
+        station.Run(0.2f);
+        Assert.Equal("Pilot.mp4", Path.GetFileName(player.videoPlayer.url));
+        Assert.Equal(0.6f, JsonUtility.FromJson<mData>(Station.Data("mdata2.txt")).volume);
+        Assert.StartsWith("Pets\r1\r", Station.Data("s-0000.txt"));
+
+        station.Run(5.5f);
         Assert.False(player.isStarted);
         Assert.True(station.scene.menuCanvas.gameObject.activeSelf);
     }

@@ -162,6 +162,7 @@ public class TVPlayer : MonoBehaviour
                     if (series[x].seriesMovieIndex.Count > 0)
                     {
                         int movieIndex = series[x].seriesMovieIndex[series[x].index];
+                        this.movieIndex = movieIndex;
                         movieData.url = videoPlayer.url = movies[movieIndex].url;//give the url of the current episode
                         videoPlayer.SetDirectAudioVolume(0, movies[movieIndex].volume);
 
@@ -177,8 +178,6 @@ public class TVPlayer : MonoBehaviour
                         movieData.movieName = movies[movieIndex].movieName;
 
                         videoPlayer.aspectRatio = VideoAspectRatio.FitHorizontally;
-
-                        this.movieIndex = movieIndex;
 
                         series[x].Index();
 

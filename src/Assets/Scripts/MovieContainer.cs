@@ -47,7 +47,7 @@ public class MovieContainer : MonoBehaviour, IPointerClickHandler
 
             makeSelected();
 
-            if(selected > addshowing.tv.seriesSchedule.startTimes.Count - 1 && selected > 0) {
+            if(selected > addshowing.tv.seriesSchedule.startTimes.Count - 1) {
                 addshowing.indexField.text = this.movieIndex.ToString();
             } else {
                 addshowing.indexField.text = "s-"+this.movieIndex.ToString();
