@@ -19,6 +19,11 @@ public static class Program
     {
         Scene.PrepareWorkingFolder();
         Scene scene = Scene.Build();
+        if (args.Length == 2)
+        {
+            scene.twitchStream.host = args[0];
+            scene.twitchStream.port = int.Parse(args[1]);
+        }
 
         var lines = new BlockingCollection<string>();
         new Thread(() =>

@@ -15,6 +15,9 @@ public class TwitchStream : MonoBehaviour
 
     public TVPlayer player;
 
+    public string host = "irc.twitch.tv";
+    public int port = 6667;
+
     private bool connected;
 
     public delegate void Command(string user, string message);
@@ -280,7 +283,7 @@ public class TwitchStream : MonoBehaviour
             var tokens = File.ReadAllText("auth.txt").Split('@');
             username = tokens[1];
             roomname = tokens[2];
-            client = new TcpClient("irc.twitch.tv", 6667);
+            client = new TcpClient(host, port);
             reader = new StreamReader(client.GetStream());
             writer = new StreamWriter(client.GetStream());
 
@@ -295,14 +298,14 @@ public class TwitchStream : MonoBehaviour
 
     IEnumerator ReadStream()
     {
+        var line = reader.ReadLineAsync();
         while(client.Connected)
         {
             connected = true;
-            if (client.Available > 0 || reader.Peek() >= 0)
+            if (line.IsCompleted)
             {
-                var line = reader.ReadLine();
-
-                ProcessLine(line);
+                ProcessLine(line.Result);
+                line = reader.ReadLineAsync();
             }
 
             yield return null;
