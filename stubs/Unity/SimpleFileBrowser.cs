@@ -11,7 +11,7 @@ namespace SimpleFileBrowser
     {
         public enum PickMode
         {
-            Files, Folders, FilesAndFolders
+            Files
         }
 
         static string answer;

@@ -15,11 +15,8 @@ namespace TMPro
     {
         public string text { get; set; } = "";
         public UnityEvent<string> onEndEdit { get; } = new UnityEvent<string>();
-        public bool isFocused { get; private set; }
-
         public void Select()
         {
-            isFocused = true;
         }
     }
 }

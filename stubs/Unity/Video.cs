@@ -7,7 +7,7 @@ namespace UnityEngine.Video
 {
     public enum VideoAspectRatio
     {
-        NoScaling, FitVertically, FitHorizontally
+        FitHorizontally
     }
 
     public class VideoPlayer : Behaviour
