@@ -14,15 +14,28 @@ using Xunit;
 public class ChatTests : IDisposable
 {
     readonly Station station = new Station();
-    readonly Process server;
+    readonly int port;
+    Process server;
     readonly ConcurrentQueue<string> printed = new ConcurrentQueue<string>();
 
     public ChatTests()
     {
         var free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        port = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
+
+        Station.Library(new[] { "Cats", "Dogs", "Pilot" }.Concat(Enumerable.Range(3, 12).Select(i => "M" + i)).ToArray(), "Pets\r0\r2");
+        File.WriteAllText("auth.txt", "bot@owner@room@secret");
+        station.Start(false);
+        station.scene.twitchStream.host = "127.0.0.1";
+        station.scene.twitchStream.port = port;
+    }
+
+    // Starts the chat server and waits until the program has joined it.
+    void Connect()
+    {
+        printed.Clear();
         server = Process.Start(new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "ChatServer.dll") + " " + port + " 1")
         {
             RedirectStandardInput = true,
@@ -31,12 +44,6 @@ public class ChatTests : IDisposable
         server.OutputDataReceived += (sender, e) => printed.Enqueue(e.Data ?? "");
         server.BeginOutputReadLine();
         Assert.True(SpinWait.SpinUntil(() => printed.Any(), 10000));
-
-        Station.Library(new[] { "Cats", "Dogs", "Pilot" }, "Pets\r0\r2");
-        File.WriteAllText("auth.txt", "bot@owner@room@secret");
-        station.Start(false);
-        station.scene.twitchStream.host = "127.0.0.1";
-        station.scene.twitchStream.port = port;
         Assert.True(Until(() => Printed("bot> JOIN #room")));
     }
 
@@ -60,8 +67,12 @@ public class ChatTests : IDisposable
     [Fact]
     public void J12_AViewersListIsAnsweredAndPlayStartsTheMovie()
     {
+        Connect();
         Say("viewer", "!list 0");
         Assert.True(Until(() => Printed("bot> PRIVMSG #room :(ID: 0) Cats - (ID: 1) Dogs - ")));
+        Say("owner", "!list 3");
+        Assert.True(Until(() => Printed("bot> PRIVMSG #room :(ID: 3) M3 - ")));
+        Assert.EndsWith("(ID: 13) M13 - ", printed.First(line => line.Contains(":(ID: 3) M3 - ")));
         station.Run(10.5f);
         Say("viewer", "!play 1");
         Assert.True(Until(() => station.scene.tvPlayer.isStarted));
@@ -71,6 +82,7 @@ public class ChatTests : IDisposable
     [Fact]
     public void OnlyTheOwnerMayChangeTheVolumeOrStop()
     {
+        Connect();
         Say("owner", "!play 1");
         Assert.True(Until(() => station.scene.tvPlayer.isStarted));
         Say("owner", "!vol 0.4");
@@ -88,6 +100,7 @@ public class ChatTests : IDisposable
     [Fact]
     public void AfterACommandViewersWaitTenSecondsButNotTheOwner()
     {
+        Connect();
         Say("viewer", "!help");
         Say("viewer", "!list 0");
         Say("owner", "!series");
@@ -103,7 +116,21 @@ public class ChatTests : IDisposable
     [Fact]
     public void PingIsAnsweredWithPong()
     {
+        Connect();
         Assert.True(Until(() => Printed("bot> PONG :tmi.twitch.tv")));
+    }
+
+    [Fact]
+    public void TheBotConnectsWhenTheServerComesUpLateAndAgainAfterItDrops()
+    {
+        station.Run(5.5f);
+        Connect();
+        station.Run(6);
+        server.Kill();
+        server.WaitForExit();
+        Assert.True(Until(() => !station.scene.twitchStream.client.Connected));
+        station.Run(10.5f);
+        Connect();
     }
 
     public void Dispose()

@@ -52,7 +52,7 @@ public class JobTests
     public void J3_InventoryRowsSelectRenameAndDelete()
     {
         using var station = new Station();
-        Station.Library(new[] { "Cats", "Dogs", "Birds" }, "Pets\r0\r");
+        Station.Library(new[] { "Cats", "Dogs", "Birds" }, "Pets\r0\r2");
         station.Start();
 
         station.Do("click LPanel/AddShowing/Content/2");
@@ -65,6 +65,7 @@ public class JobTests
         station.Do("click LPanel/AddShowing/Content/1/Delete");
         Assert.Equal("Kittens", JsonUtility.FromJson<mData>(Station.Data("mdata0.txt")).movieName);
         Assert.False(File.Exists("Movie Data/mdata2.txt"));
+        Assert.Equal("Pets\r0\r1", Station.Data("s-0000.txt"));
         station.Do("click LPanel/AddShowing/Content/0/Delete");
         Assert.False(File.Exists("Movie Data/s-0000.txt"));
         Assert.Equal(new[] { "0 | Kittens", "1 | Birds" }, Station.Rows(station.scene.addShowing.content));

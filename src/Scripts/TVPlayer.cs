@@ -305,6 +305,14 @@ public class TVPlayer : MonoBehaviour
     {
         schedule.startTimes.RemoveAt(removeIndex);
         movies.Remove(movies[removeIndex]);
+        foreach (TVSeries ser in series)
+        {
+            for (int i = 0; i < ser.seriesMovieIndex.Count; i++)
+            {
+                if (ser.seriesMovieIndex[i] > removeIndex)
+                    ser.seriesMovieIndex[i]--;
+            }
+        }
 
         SavieMovies();
         RemoveMovieFile(movies.Count);

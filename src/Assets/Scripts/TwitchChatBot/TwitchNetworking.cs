@@ -140,7 +140,7 @@ public class TwitchStream : MonoBehaviour
                 {
                     canCommand = false;
                     string displayString = "";
-                    for (int i = val; i < player.movies.Count && (valsDisplayed <= val + 10 && i >= 0); ++i)
+                    for (int i = val; i < player.movies.Count && (valsDisplayed <= 10 && i >= 0); ++i)
                     {
                         if (!player.MovieInSeries(i))
                         {
@@ -283,7 +283,15 @@ public class TwitchStream : MonoBehaviour
             var tokens = File.ReadAllText("auth.txt").Split('@');
             username = tokens[1];
             roomname = tokens[2];
-            client = new TcpClient(host, port);
+            client = new TcpClient();
+            try
+            {
+                client.Connect(host, port);
+            }
+            catch (SocketException)
+            {
+                yield break;
+            }
             reader = new StreamReader(client.GetStream());
             writer = new StreamWriter(client.GetStream());
 
@@ -304,6 +312,11 @@ public class TwitchStream : MonoBehaviour
             connected = true;
             if (line.IsCompleted)
             {
+                if (line.Result == null)
+                {
+                    client.Close();
+                    yield break;
+                }
                 ProcessLine(line.Result);
                 line = reader.ReadLineAsync();
             }
@@ -357,6 +370,10 @@ public class TwitchStream : MonoBehaviour
         if (!client.Connected)
         {
             StartCoroutine(WaitReadStream());
+        }
+        else
+        {
+            StartCoroutine(Reconnect());
         }
     }
 
