@@ -18,8 +18,8 @@ public class TVSchedule : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        DateTime date;
-        dateText.text = (date = viewShowDate = DateTime.Now).Month.ToString() + "/" + date.Day.ToString() + "/" + date.Year.ToString();
+        viewShowDate = DateTime.Now;
+        dateText.text = viewShowDate.Month.ToString() + "/" + viewShowDate.Day.ToString() + "/" + viewShowDate.Year.ToString();
 
         ShowingContainer.selected = -1;
 

@@ -179,7 +179,7 @@ public class MenuCanvas : MonoBehaviour
 
         } else {
             this.transform.GetChild(1).GetChild(0).GetComponent<TextMeshProUGUI>().text = "Series";
-            for (int j = 0; j < 3; j++)
+            for (int j = 0; j < this.rowSize; j++)
             {   
                 GameObject colGameObject = null; 
 
