@@ -19,7 +19,7 @@ public class Station : IDisposable
         Directory.SetCurrentDirectory(folder);
         Scene.PrepareWorkingFolder();
         Engine.Clear();
-        SeriesContainer.seriesItorator = SeriesContainer.selection = 0;
+        SeriesContainer.seriesIterator = SeriesContainer.selection = 0;
     }
 
     public Station Start(bool openLeftPanel = true)

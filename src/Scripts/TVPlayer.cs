@@ -106,11 +106,11 @@ public class TVPlayer : MonoBehaviour
         addShowing.ReloadInventory();
     }
 
-    IEnumerator LateSound(int seriesEppisodeMovieID)
+    IEnumerator LateSound(int seriesEpisodeMovieID)
     {
         yield return new WaitForSeconds(1);
 
-        volumeSlider.value = movies[seriesEppisodeMovieID].volume;
+        volumeSlider.value = movies[seriesEpisodeMovieID].volume;
     }
 
     bool TimeToPlay()
@@ -314,7 +314,7 @@ public class TVPlayer : MonoBehaviour
             }
         }
 
-        SavieMovies();
+        SaveMovies();
         RemoveMovieFile(movies.Count);
         SaveSchedule();
 
@@ -349,7 +349,7 @@ public class TVPlayer : MonoBehaviour
         writer.Close();
     }
 
-    public void SavieMovies()
+    public void SaveMovies()
     {
         int x = 0;
         foreach (MovieData mov in movies)

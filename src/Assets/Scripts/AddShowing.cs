@@ -110,8 +110,8 @@ public class AddShowing : MonoBehaviour
 
         if(split.Length > 1) {
             int outerIndex = int.Parse(split[1]);
-            int seriesMovieItorator = tv.ReturnSeriesIndex(outerIndex, date);
-            int movieToBeShownIndex = tv.series[outerIndex].seriesMovieIndex[seriesMovieItorator];
+            int seriesMovieIterator = tv.ReturnSeriesIndex(outerIndex, date);
+            int movieToBeShownIndex = tv.series[outerIndex].seriesMovieIndex[seriesMovieIterator];
             SetInputDate(date.AddSeconds((tv.movies[movieToBeShownIndex].duration)));
             tv.seriesSchedule.startTimes[outerIndex].Add(date.ToBinary());
             this.schedule.ResetContent();

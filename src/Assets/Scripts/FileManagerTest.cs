@@ -19,15 +19,15 @@ public class FileManagerTest : MonoBehaviour
     void Start()
     {
         videoReader = this.transform.GetChild(0).GetComponent<VideoPlayer>();
-        videoReader.prepareCompleted += OnPrepaired;
+        videoReader.prepareCompleted += OnPrepared;
     }
 
-    public void OnPrepaired(VideoPlayer vPlayer){
+    public void OnPrepared(VideoPlayer vPlayer){
 
         if(loadedFiles.Length > 0) {
             tvPlayer.LoadMovie(loadedFiles[0].Substring(loadedFiles[0].LastIndexOf('\\') + 1), loadedFiles[0], vPlayer.length);
             loadedFiles = loadedFiles[1..];
-            tvPlayer.SavieMovies();
+            tvPlayer.SaveMovies();
 
             showing.ReloadInventory();
 

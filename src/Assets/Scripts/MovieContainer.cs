@@ -20,21 +20,21 @@ public class MovieContainer : MonoBehaviour, IPointerClickHandler
         if(clickCount == 1){
             bool selectionChanged = selected != index;
             bool selectedWasSeries = selected > addshowing.tv.series.Count - 1;
-            bool seriesInventoryUnitialized = seriesInventory.index < 0;
+            bool seriesInventoryUninitialized = seriesInventory.index < 0;
             bool thisIsSeries = index > addshowing.tv.series.Count - 1;
             selected = index;
 
             if(index <= addshowing.tv.series.Count - 1) {
                 seriesInventory.index = this.index;
 
-                if((selectionChanged && !selectedWasSeries)||(selectedWasSeries && !thisIsSeries && (seriesInventoryUnitialized || index != SeriesContainer.seriesItorator))){
-                    seriesInventory.ReoadInventory();
+                if((selectionChanged && !selectedWasSeries)||(selectedWasSeries && !thisIsSeries && (seriesInventoryUninitialized || index != SeriesContainer.seriesIterator))){
+                    seriesInventory.ReloadInventory();
                     seriesInventory.transform.GetChild(1).GetComponent<Button>().interactable = false;
                 }
                 seriesInventory.transform.GetChild(0).GetComponent<Button>().interactable = false;
             
             } else if(seriesInventory.index >= 0){
-                seriesInventory.ReoadInventory();
+                seriesInventory.ReloadInventory();
                 seriesInventory.transform.GetChild(1).GetComponent<Button>().interactable = false;
                 seriesInventory.transform.GetChild(0).GetComponent<Button>().interactable = true;
             }
@@ -52,8 +52,8 @@ public class MovieContainer : MonoBehaviour, IPointerClickHandler
             } else {
                 addshowing.indexField.text = "s-"+this.movieIndex.ToString();
 
-                if(SeriesContainer.seriesItorator != this.movieIndex) {
-                    SeriesContainer.seriesItorator = this.movieIndex;
+                if(SeriesContainer.seriesIterator != this.movieIndex) {
+                    SeriesContainer.seriesIterator = this.movieIndex;
                     SeriesContainer.selection = 0;
                 }
             }

@@ -12,7 +12,7 @@ public class SeriesContainer : MonoBehaviour, IPointerClickHandler
     public Button MoveUp;
     public Button MoveDown;
     public static int selection;
-    public static int seriesItorator;
+    public static int seriesIterator;
     public int index;
     public static SeriesInventory seriesInventory;
     public static TVPlayer player;
@@ -25,8 +25,8 @@ public class SeriesContainer : MonoBehaviour, IPointerClickHandler
 
         MovieNameField = this.gameObject.transform.GetChild(0).GetChild(0).GetComponent<TMP_InputField>();
 
-        if(player.series.Count > seriesItorator && player.series[seriesItorator].seriesMovieIndex.Count > 0) {
-            MovieNameField.text = player.movies[player.series[seriesItorator].seriesMovieIndex[this.index]].movieName;
+        if(player.series.Count > seriesIterator && player.series[seriesIterator].seriesMovieIndex.Count > 0) {
+            MovieNameField.text = player.movies[player.series[seriesIterator].seriesMovieIndex[this.index]].movieName;
         }
 
         
@@ -78,10 +78,10 @@ public class SeriesContainer : MonoBehaviour, IPointerClickHandler
     }
 
     public void SaveMovieName() {
-        player.movies[player.series[seriesItorator].seriesMovieIndex[this.index]].movieName = MovieNameField.text;
-        player.SaveMovie(player.series[seriesItorator].seriesMovieIndex[this.index]);
+        player.movies[player.series[seriesIterator].seriesMovieIndex[this.index]].movieName = MovieNameField.text;
+        player.SaveMovie(player.series[seriesIterator].seriesMovieIndex[this.index]);
         player.addShowing.ReloadInventory();
-        player.seriesInventory.ReoadInventory();
+        player.seriesInventory.ReloadInventory();
     }
 
     public void makeSelected()
@@ -105,25 +105,25 @@ public class SeriesContainer : MonoBehaviour, IPointerClickHandler
     }
 
     public void Up(){
-        int backup = player.series[seriesItorator].seriesMovieIndex[index];
-        player.series[seriesItorator].seriesMovieIndex.RemoveAt(index);
+        int backup = player.series[seriesIterator].seriesMovieIndex[index];
+        player.series[seriesIterator].seriesMovieIndex.RemoveAt(index);
         if(index > 0){
            index--; 
         }
-        player.series[seriesItorator].seriesMovieIndex.Insert(index, backup);
-        player.SaveSeries(seriesItorator);
-        seriesInventory.ReoadInventory();
+        player.series[seriesIterator].seriesMovieIndex.Insert(index, backup);
+        player.SaveSeries(seriesIterator);
+        seriesInventory.ReloadInventory();
     }
 
     public void Down(){
-        int backup = player.series[seriesItorator].seriesMovieIndex[index];
-        player.series[seriesItorator].seriesMovieIndex.RemoveAt(index);
+        int backup = player.series[seriesIterator].seriesMovieIndex[index];
+        player.series[seriesIterator].seriesMovieIndex.RemoveAt(index);
         if(index < seriesInventory.content.childCount-1){
            index++; 
         }
-        player.series[seriesItorator].seriesMovieIndex.Insert(index, backup);
-        player.SaveSeries(seriesItorator);
-        seriesInventory.ReoadInventory();
+        player.series[seriesIterator].seriesMovieIndex.Insert(index, backup);
+        player.SaveSeries(seriesIterator);
+        seriesInventory.ReloadInventory();
     }
 
     // Update is called once per frame

@@ -46,7 +46,7 @@ public class SeriesInventory : MonoBehaviour
             player.SaveSeries(this.index);
             player.SaveSeriesSchedule();
             player.addShowing.ReloadInventory();
-            player.seriesInventory.ReoadInventory();
+            player.seriesInventory.ReloadInventory();
         }
     }
 
@@ -56,10 +56,10 @@ public class SeriesInventory : MonoBehaviour
         player.SaveSeries(this.index);
         player.SaveSeriesSchedule();
         player.addShowing.ReloadInventory();
-        player.seriesInventory.ReoadInventory();
+        player.seriesInventory.ReloadInventory();
     }
 
-    public void ReoadInventory(){
+    public void ReloadInventory(){
         foreach(Transform child in content) {
             GameObject.Destroy(child.gameObject);
         }
@@ -87,7 +87,7 @@ public class SeriesInventory : MonoBehaviour
         // Change duration if needed
         yield return new WaitForSeconds(1);
 
-        ReoadInventory();
+        ReloadInventory();
     }
 
 }

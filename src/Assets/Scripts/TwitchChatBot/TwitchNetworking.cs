@@ -255,8 +255,8 @@ public class TwitchStream : MonoBehaviour
         if(message.Contains("!command") || message.Contains("!help") || message == "!play" || message.Contains("!join"))
         {
             canCommand = false;
-            string seralized = "<\"!play id\" to play a movie example: !play 24> <\"!list id\" list 10 movies starting at id example: !list 10> <\"!series id\" play series episode example: !series 1>";
-            writer.WriteLine("PRIVMSG #" + roomname + " :" + seralized);
+            string serialized = "<\"!play id\" to play a movie example: !play 24> <\"!list id\" list 10 movies starting at id example: !list 10> <\"!series id\" play series episode example: !series 1>";
+            writer.WriteLine("PRIVMSG #" + roomname + " :" + serialized);
             writer.Flush();
         }
     }
@@ -267,8 +267,8 @@ public class TwitchStream : MonoBehaviour
 
         if (client.Connected)
         {
-            string seralized = "TV Station Connected to Twitch";
-            writer.WriteLine("PRIVMSG #" + roomname + " :" + seralized);
+            string serialized = "TV Station Connected to Twitch";
+            writer.WriteLine("PRIVMSG #" + roomname + " :" + serialized);
             writer.Flush();
         }
         
