@@ -161,8 +161,7 @@ public class TVPlayer : MonoBehaviour
                 {
                     if (series[x].seriesMovieIndex.Count > 0)
                     {
-                        int movieIndex = series[x].seriesMovieIndex[series[x].index];
-                        this.movieIndex = movieIndex;
+                        movieIndex = series[x].seriesMovieIndex[series[x].index];
                         movieData.url = videoPlayer.url = movies[movieIndex].url;//give the url of the current episode
                         videoPlayer.SetDirectAudioVolume(0, movies[movieIndex].volume);
 
@@ -343,9 +342,8 @@ public class TVPlayer : MonoBehaviour
     public void SaveMovie(int index)
     {
         string filePath = "Movie Data/mdata" + index + ".txt";
-        string nam = movies[index].Save();
         StreamWriter writer = new StreamWriter(filePath, false);
-        writer.Write(nam);
+        writer.Write(movies[index].Save());
         writer.Close();
     }
 
@@ -469,9 +467,7 @@ public class TVPlayer : MonoBehaviour
         if (s <= series.Count - 1)
         {
             string filePath = "Movie Data/s-" + s.ToString("0000") + ".txt";
-            string nam = series[s].Save();
-
-            File.WriteAllText(filePath, nam);
+            File.WriteAllText(filePath, series[s].Save());
         }
     }
 
@@ -496,10 +492,7 @@ public class TVPlayer : MonoBehaviour
     {
         if (seriesInventory.SeriesNameField.text != "")
         {
-            string name = seriesInventory.SeriesNameField.text;
-            int index = 0;
-            string[] movies = new string[0];
-            CreateSeries(name, index, movies);
+            CreateSeries(seriesInventory.SeriesNameField.text, 0, new string[0]);
 
             SaveSeries();
             SaveSeriesSchedule();

@@ -51,8 +51,7 @@ public class SeriesInventory : MonoBehaviour
     }
 
     public void RemoveMovieFromSeries(){
-        int i = SeriesContainer.selection;
-        player.series[this.index].seriesMovieIndex.RemoveAt(i);
+        player.series[this.index].seriesMovieIndex.RemoveAt(SeriesContainer.selection);
         player.SaveSeries(this.index);
         player.SaveSeriesSchedule();
         player.addShowing.ReloadInventory();
