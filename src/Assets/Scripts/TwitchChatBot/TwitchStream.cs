@@ -335,14 +335,14 @@ public class TwitchStream : MonoBehaviour
         }
         if (line.Contains("PRIVMSG"))
         {
-            string substring = line.Substring(line.IndexOf("!") + 1, line.IndexOf("@") - (line.IndexOf("!") + 1));
-            if(canCommand || substring == username)
+            string user = line.Substring(line.IndexOf("!") + 1, line.IndexOf("@") - (line.IndexOf("!") + 1));
+            if(canCommand || user == username)
             {
 				string message = line.Substring(line.IndexOf(":", 1) + 1, line.Length - (line.IndexOf(":", 1) + 1));
                 message = message.ToLower();
                 if (!message.StartsWith("<"))
                 {
-                    command.Invoke(substring, message);
+                    command.Invoke(user, message);
                 }
             }
         }
